@@ -121,8 +121,7 @@ namespace KNmPisapWCF
                     marcas[i] = "@p" + i;
                 try
                 {
-                    string[] columnas;
-                    Consultar("INSERT INTO " + Tabla(ProviderName) + " VALUES (" + string.Join(", ", marcas) + ")", -1, out columnas, valores);
+                    Consultar("INSERT INTO " + Tabla(ProviderName) + " VALUES (" + string.Join(", ", marcas) + ")", -1, out _, valores);
                 }
                 catch (SqliteException e)
                 {
@@ -136,8 +135,7 @@ namespace KNmPisapWCF
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             Registrar("AS_GetRecords " + ProviderName);
-            string[] columnas;
-            List<object[]> filas = ConsultarAS(CommandText == "" ? "SELECT * FROM " + Tabla(ProviderName) : CommandText, Count, out columnas);
+            List<object[]> filas = ConsultarAS(CommandText == "" ? "SELECT * FROM " + Tabla(ProviderName) : CommandText, Count, out _);
             RecsOut = filas.Count;
             return Texto(filas);
         }
@@ -145,16 +143,14 @@ namespace KNmPisapWCF
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
             Registrar("AS_DataRequest " + ProviderName);
-            string[] columnas;
-            List<object[]> filas = ConsultarAS((string)Data[0], 1, out columnas);
+            List<object[]> filas = ConsultarAS((string)Data[0], 1, out _);
             return filas.Count == 0 ? null : filas[0][0];
         }
 
         public object AS_GetProviderNames()
         {
             Registrar("AS_GetProviderNames");
-            string[] columnas;
-            List<object[]> filas = ConsultarAS("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name", -1, out columnas);
+            List<object[]> filas = ConsultarAS("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name", -1, out _);
             return string.Join(",", filas.ConvertAll(f => (string)f[0]));
         }
 
@@ -169,15 +165,13 @@ namespace KNmPisapWCF
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             Registrar("AS_RowRequest " + ProviderName);
-            string[] columnas;
-            return Texto(ConsultarAS("SELECT * FROM " + Tabla(ProviderName) + " WHERE rowid = @p0", 1, out columnas, Row));
+            return Texto(ConsultarAS("SELECT * FROM " + Tabla(ProviderName) + " WHERE rowid = @p0", 1, out _, Row));
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
             Registrar("AS_Execute " + ProviderName);
-            string[] columnas;
-            ConsultarAS(CommandText, -1, out columnas);
+            ConsultarAS(CommandText, -1, out _);
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
@@ -242,8 +236,7 @@ namespace KNmPisapWCF
             pStError = "";
             try
             {
-                string[] columnas;
-                pDataOUT = new List<object>(Consultar((string)pDataIN[0], -1, out columnas)).ToArray();
+                pDataOUT = new List<object>(Consultar((string)pDataIN[0], -1, out _)).ToArray();
                 return 0;
             }
             catch (SqliteException e)
