@@ -55,8 +55,9 @@ namespace KNmPisapBD
         }
 
         /// <summary>
-        /// On a communication failure or timeout it reconnects and retries once. An exception from
-        /// the retry is thrown raw to the caller, not wrapped as a COMException.
+        /// On a communication failure or timeout it reconnects for the next call but does not send
+        /// the delta again, since the server may already have applied it: the caller gets a
+        /// COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -81,22 +82,12 @@ namespace KNmPisapBD
             catch (CommunicationException ce)
             {
                 InicializaServer();
-                object ret;
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ret == null)
-                    return DBNull.Value;
-                else
-                    return ret;
+                throw new COMException(ce.GetType().FullName + Message);
             }
             catch (TimeoutException te)
             {
                 InicializaServer();
-                object ret;
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ret == null)
-                    return DBNull.Value;
-                else
-                    return ret;
+                throw new COMException(te.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -545,23 +536,15 @@ namespace KNmPisapBD
             }
             catch (CommunicationException ce)
             {
-                // After a reconnect the SQL is sent a second time, so a statement that already ran
-                // on the server before the link dropped can run twice.
+                // The session is rebuilt for the next call, but the SQL is not sent again: it may
+                // already have run on the server before the link dropped.
                 InicializaServer();
-                object[] gDataIN = (object[])pDataIN;
-                object[] gDataOUT;
-                int retValor = com.EjecutarSQL(gDataIN, out gDataOUT, out pStError);
-                pDataOUT = gDataOUT;
-                return retValor;
+                throw new COMException(ce.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException te)
             {
                 InicializaServer();
-                object[] gDataIN = (object[])pDataIN;
-                object[] gDataOUT;
-                int retValor = com.EjecutarSQL(gDataIN, out gDataOUT, out pStError);
-                pDataOUT = gDataOUT;
-                return retValor;
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

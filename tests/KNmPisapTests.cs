@@ -206,13 +206,16 @@ namespace KNmPisapBD.Tests
             Ingresar("ana", out datos, out error);
             Sql("CREATE TABLE caida (id INTEGER)");
             SoltarSesion();
-            Assert.Equal(new object[0], Sql("SELECT * FROM caida"));
+            Assert.Throws<COMException>(() => Sql("INSERT INTO caida VALUES (1)"));
             Assert.Equal("ana", Generic(new object[0])[0]);
+            SoltarSesion();
+            object dueno = null, parametros = "";
+            Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("caida", "2", -1, out int errores, ref dueno));
+            Assert.Equal(new object[0], Sql("SELECT * FROM caida"));
             SoltarSesion();
             Assert.Equal(0, cliente.Progreso(new object[0], out datos, out error));
             Assert.Equal(new object[] { 0 }, (object[])datos);
             SoltarSesion();
-            object dueno = null, parametros = "";
             Assert.Equal("", cliente.AS_GetRecords("caida", -1, out int leidos, 0, "", ref parametros, ref dueno));
             SoltarSesion();
             Assert.Throws<COMException>(() => cliente.AS_Execute("caida", "DELETE FROM caida", ref parametros, ref dueno));
