@@ -313,9 +313,12 @@ namespace KNmPisapBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call opens a new channel and replaces the old one without closing it. The
-            // values are kept so InicializaServer can reconnect.
+            // Each call opens a new channel and aborts the one it replaces. The values are kept so
+            // InicializaServer can reconnect.
+            IKNmPisapWCF anterior = com;
             com = new ServiceWrapper<IKNmPisapWCF>(valueA, valueB).Channel;
+            if (anterior != null)
+                ((IClientChannel)anterior).Abort();
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
