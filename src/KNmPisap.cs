@@ -477,8 +477,7 @@ namespace KNmPisapBD
             try
             {
                 object[] gDataIN = (object[])pDataIN;
-                int retValor = com.GenerarRMT(gDataIN);
-                return retValor;
+                return com.GenerarRMT(gDataIN);
             }
             catch (FaultException fe)
             {
